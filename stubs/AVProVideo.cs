@@ -124,15 +124,50 @@ namespace RenderHeads.Media.AVProVideo
         /// A seek lands on the next frame.
         /// </summary>
         internal double? SeekTarget;
+        /// <summary>
+        /// An opened clip buffers until its first frame is ready on the next engine frame.
+        /// </summary>
+        internal bool FirstFramePending;
 
-        public bool CanPlay() => Clip != null;
-        public bool IsPlaying() => Clip?.Playing ?? false;
-        public bool IsPaused() => Clip?.Paused ?? false;
-        public bool IsFinished() => Clip != null && Clip.Time >= Clip.Length;
-        public bool IsBuffering() => false;
-        public bool IsSeeking() => SeekTarget.HasValue;
-        public double GetCurrentTime() => Clip?.Time ?? 0;
-        public float GetPlaybackRate() => _playbackRate;
+        public bool CanPlay()
+        {
+            return Clip != null;
+        }
+
+        public bool IsPlaying()
+        {
+            return Clip?.Playing ?? false;
+        }
+
+        public bool IsPaused()
+        {
+            return Clip?.Paused ?? false;
+        }
+
+        public bool IsFinished()
+        {
+            return Clip != null && Clip.Time >= Clip.Length;
+        }
+
+        public bool IsBuffering()
+        {
+            return FirstFramePending;
+        }
+
+        public bool IsSeeking()
+        {
+            return SeekTarget.HasValue;
+        }
+
+        public double GetCurrentTime()
+        {
+            return Clip?.Time ?? 0;
+        }
+
+        public float GetPlaybackRate()
+        {
+            return _playbackRate;
+        }
 
         public void SetPlaybackRate(float rate)
         {
@@ -165,11 +200,15 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaPlayer : MonoBehaviour
     {
-        private bool _firstFramePending;
         private bool _autoPlay;
 
         public MediaControl Control { get; } = new MediaControl();
-        public MediaInfo Info => MediaOpened ? new MediaInfo(Control.Clip) : null;
+        public MediaInfo Info {
+            get {
+                return MediaOpened ? new MediaInfo(Control.Clip) : null;
+            }
+        }
+
         public MediaPlayerEvent Events { get; } = new MediaPlayerEvent();
         public MediaReference MediaReference { get; } = new MediaReference();
         public OptionsAndroid PlatformOptionsAndroid { get; } = new OptionsAndroid();
@@ -178,7 +217,11 @@ namespace RenderHeads.Media.AVProVideo
         public bool Loop { get; set; }
         public bool AutoOpen { get; set; }
         public bool AutoStart { get; set; }
-        public bool MediaOpened => Control.Clip != null;
+        public bool MediaOpened {
+            get {
+                return Control.Clip != null;
+            }
+        }
 
         /// <summary>
         /// Reads the clip; the first frame is ready on the next engine frame. A path that can't be
@@ -195,7 +238,7 @@ namespace RenderHeads.Media.AVProVideo
                 return false;
             }
 
-            _firstFramePending = true;
+            Control.FirstFramePending = true;
             _autoPlay = autoPlay;
             return true;
         }
@@ -204,7 +247,7 @@ namespace RenderHeads.Media.AVProVideo
         {
             Control.Clip = null;
             Control.SeekTarget = null;
-            _firstFramePending = false;
+            Control.FirstFramePending = false;
         }
 
         private void Update()
@@ -215,9 +258,9 @@ namespace RenderHeads.Media.AVProVideo
                 return;
             }
 
-            if (_firstFramePending)
+            if (Control.FirstFramePending)
             {
-                _firstFramePending = false;
+                Control.FirstFramePending = false;
                 Events.Invoke(this, MediaPlayerEvent.EventType.FirstFrameReady, ErrorCode.None);
                 if (_autoPlay)
                 {

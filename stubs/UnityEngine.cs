@@ -45,7 +45,11 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform => gameObject.transform;
+        public Transform transform {
+            get {
+                return gameObject.transform;
+            }
+        }
 
         internal override void OnDestroyed()
         {
@@ -69,7 +73,10 @@ namespace UnityEngine
 
         public Transform parent
         {
-            get => _parent;
+            get
+            {
+                return _parent;
+            }
             set
             {
                 _parent?.Children.Remove(this);

@@ -30,7 +30,10 @@ namespace UnityEngine.Video
         /// </summary>
         public string url
         {
-            get => _url;
+            get
+            {
+                return _url;
+            }
             set
             {
                 Stop();
@@ -43,20 +46,57 @@ namespace UnityEngine.Video
         public bool playOnAwake { get; set; }
         public bool isLooping { get; set; }
         public float playbackSpeed { get; set; } = 1;
-        public bool isPrepared => _clip != null;
-        public bool isPlaying => _clip?.Playing ?? false;
-        public bool isPaused => _clip?.Paused ?? false;
-        public double length => _clip?.Length ?? 0;
-        public uint width => (uint) (_clip?.Width ?? 0);
-        public uint height => (uint) (_clip?.Height ?? 0);
-        public ushort audioTrackCount => (ushort) (_clip?.AudioTracks ?? 0);
+        public bool isPrepared {
+            get {
+                return _clip != null;
+            }
+        }
+
+        public bool isPlaying {
+            get {
+                return _clip?.Playing ?? false;
+            }
+        }
+
+        public bool isPaused {
+            get {
+                return _clip?.Paused ?? false;
+            }
+        }
+
+        public double length {
+            get {
+                return _clip?.Length ?? 0;
+            }
+        }
+
+        public uint width {
+            get {
+                return (uint) (_clip?.Width ?? 0);
+            }
+        }
+
+        public uint height {
+            get {
+                return (uint) (_clip?.Height ?? 0);
+            }
+        }
+
+        public ushort audioTrackCount {
+            get {
+                return (ushort) (_clip?.AudioTracks ?? 0);
+            }
+        }
 
         /// <summary>
         /// Setting the time seeks.
         /// </summary>
         public double time
         {
-            get => _clip?.Time ?? 0;
+            get
+            {
+                return _clip?.Time ?? 0;
+            }
             set
             {
                 if (_clip != null)
