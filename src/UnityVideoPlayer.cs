@@ -188,6 +188,8 @@ namespace VideoPlayerLibrary
 
         private void OnPrepared(VideoPlayer source)
         {
+            SetVolume(_volume);
+            SetMute(_mute);
             InvokeLoaded();
         }
         
@@ -242,8 +244,8 @@ namespace VideoPlayerLibrary
         {
             _volume = value;
 
-            // Only tracks known now get the value; tracks that appear later are not updated by
-            // this loop.
+            // Only tracks known now get the value; OnPrepared applies it again to the tracks of a
+            // newly prepared clip.
             for (ushort i = 0; i < _videoPlayer.audioTrackCount; ++i )
             {
                 _videoPlayer.SetDirectAudioVolume(i, _volume);

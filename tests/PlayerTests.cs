@@ -187,8 +187,17 @@ namespace VideoPlayerLibrary.Tests
             Assert.Equal(0.5f, MediaPlayerOf(avPro).AudioVolume);
             Assert.True(MediaPlayerOf(avPro).AudioMuted);
 
-            var fallback = Open(ViveFocus);
+            var fallback = Create(ViveFocus);
             var videoPlayer = fallback.gameObject.GetComponents<VideoPlayer>().Single();
+            fallback.Volume = 0.75f;
+            fallback.AudioMuted = true;
+            fallback.OpenMedia(ClipPath, true);
+            Frames(1);
+            Assert.Equal(0.75f, videoPlayer.GetDirectAudioVolume(0));
+            Assert.True(videoPlayer.GetDirectAudioMute(0));
+
+            fallback.AudioMuted = false;
+            Assert.False(videoPlayer.GetDirectAudioMute(0));
             fallback.Volume = 0.25f;
             fallback.AudioMuted = true;
             Assert.Equal(0.25f, videoPlayer.GetDirectAudioVolume(0));
