@@ -201,17 +201,17 @@ namespace VideoPlayerLibrary
             _mediaPlayer.PlatformOptionsAndroid.useFastOesPath = active;
         }
 
-        private void OnEvented(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2)
+        private void OnEvented(MediaPlayer mediaPlayer, MediaPlayerEvent.EventType eventType, ErrorCode errorCode)
         {
             // FinishedPlaying may fire repeatedly; the flag passes only the first one to Finished.
-            if(arg1 == MediaPlayerEvent.EventType.FinishedPlaying && !_onCompleteInvoked)
+            if(eventType == MediaPlayerEvent.EventType.FinishedPlaying && !_onCompleteInvoked)
             {
                 InvokeFinished();
                 _onCompleteInvoked = true;
             }
 
             // Loaded is raised on the first ready frame, not when the file opens.
-            if(arg1 == MediaPlayerEvent.EventType.FirstFrameReady)
+            if(eventType == MediaPlayerEvent.EventType.FirstFrameReady)
             {
                 InvokeLoaded();
             }
